@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -35,7 +36,12 @@ namespace updatergui
         public MainWindow()
         {
             InitializeComponent();
-            Update();
+            Update().ContinueWith(async t =>
+            {
+                StatusText.Text = $"Ошибка: {t.Exception.InnerException.Message}";
+                await Task.Delay(2000);
+                this.Close();
+            }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private async Task Update()
@@ -116,6 +122,7 @@ namespace updatergui
             catch (HttpRequestException ex)
             {
                 Console.WriteLine($"Ошибка загрузки {filePath}: {ex.Message}");
+                throw;
             }
         }
 
