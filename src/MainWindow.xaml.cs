@@ -110,14 +110,14 @@ namespace updatergui
         }
 
 
-        private async Task DownloadFileFromGitHub(string owner, string repo, string branch, string filePath, bool remoteHash)
+        private async Task DownloadFileFromGitHub(string owner, string repo, string branch, string filePath, bool isNewFile)
         {
             try
             {
                 string url = $"https://raw.githubusercontent.com/{owner}/{repo}/{branch}/{filePath}";
                 byte[] fileBytes = await client.GetByteArrayAsync(url);
                 File.WriteAllBytes(filePath, fileBytes);
-                Console.WriteLine($"{filePath} {(!remoteHash ? "обновлён" : "установлен")}.");
+                Console.WriteLine($"{filePath} {(!isNewFile ? "обновлён" : "установлен")}.");
             }
             catch (HttpRequestException ex)
             {
