@@ -46,8 +46,7 @@ namespace updatergui
 
         private async Task Update()
         {
-            int totalFiles = filesToCheck.Length;
-            progressBar.Maximum = totalFiles;
+            progressBar.Maximum = filesToCheck.Length;
 
             foreach (var file in filesToCheck)
             {
